@@ -50,66 +50,47 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* EncodePointer(void* Ptr);
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
-  [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe void* @new(uint p0);
-
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
-  [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe void delete(void* p0);
-
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe _iobuf* __iob_func();
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int strcpy_s(sbyte* p0, uint p1, sbyte* p2);
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern int clock();
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void exit(int p0);
 
-  [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* _getFiberPtrId();
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void _amsg_exit(int p0);
 
-  [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void __security_init_cookie();
 
   [DllImport("KERNEL32.DLL", CallingConvention = CallingConvention.StdCall, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void Sleep(uint p0);
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void _cexit();
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
+  [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void terminate();
 
   [DllImport("VCRUNTIME140.DLL", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
