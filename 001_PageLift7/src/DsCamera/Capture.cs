@@ -50,9 +50,9 @@ namespace DsCamera
         IntPtr m_ipBuffer = IntPtr.Zero;
 
 
-        [@DllImport("Kernel32.dll", EntryPoint = "RtlMoveMemory")]
+        [DllImport("Kernel32.dll", EntryPoint = "RtlMoveMemory")]
         private static extern void CopyMemory(IntPtr Destination, IntPtr Source,
-            [@MarshalAs(UnmanagedType.U4)]int Length);
+            [MarshalAs(UnmanagedType.U4)]int Length);
         [DllImport("gdi32.dll")]
         public static extern bool DeleteObject(IntPtr hObject);
     

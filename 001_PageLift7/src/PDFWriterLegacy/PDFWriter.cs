@@ -49,7 +49,7 @@ namespace PDFWriterLegacy
         /// five-digit generation, space, type letter, space, "\r". The count and /Size get the
         /// object count plus one for object zero.
         /// </summary>
-        private const string PDF_ENDFILE_4 = "xref\r1 {0}\r0000000000 65535 f \r{1}trailer\r<<\r/Size {2}\r/Root {3} 0 R\r/Info {4} 0 R\r>>\rstartxref\r{5}\r%%EOF\r";
+        private const string PDF_ENDFILE_4 = "xref\r0 {0}\r0000000000 65535 f \r{1}trailer\r<<\r/Size {2}\r/Root {3} 0 R\r/Info {4} 0 R\r>>\rstartxref\r{5}\r%%EOF\r";
 
         //===============================================================
         //
