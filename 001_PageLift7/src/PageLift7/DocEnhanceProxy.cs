@@ -25,9 +25,13 @@ namespace PageLift7
             int width = bitmapFrame.PixelWidth;
             int height = bitmapFrame.PixelHeight;
 
+            // A colour JPEG decodes to 24-bit BGR; the engine takes 4 bytes a pixel, so the frame
+            // is read as Bgr32.
+            BitmapSource bgr32Frame = new FormatConvertedBitmap(bitmapFrame, PixelFormats.Bgr32, null, 0);
+
             // calculate stride ,height in bytes that must be allocated contiguously in memory to hold an 
             // image array in row-major order.  It is also the width of the image in bytes
-            int stride = (width * bitmapFrame.Format.BitsPerPixel + 7) / 8;
+            int stride = (width * bgr32Frame.Format.BitsPerPixel + 7) / 8;
 
             // The +7 rounds partial bytes up. A 32-bit format 1000 pixels wide gives (32000 + 7) /
             // 8 = 4000 bytes per row, so the buffer is 4000 * height bytes.
@@ -35,7 +39,7 @@ namespace PageLift7
 
             // Copy the image into an array of 8-bit unsigned integers with a 
             // row-major layout.
-            bitmapFrame.CopyPixels(imageBytes, stride, 0);
+            bgr32Frame.CopyPixels(imageBytes, stride, 0);
 
             // IMPORTANT: Bgr32 format order must be ordulated back to
             //            Rgb format, for compatibility with OpenCV and 
