@@ -883,7 +883,7 @@ internal partial class Module1
     // Unit normal of the chord; coincident end points give length 0 and NaN deviations.
     float normalX = (float) ((double) dy / (double) length);
     float normalY = (float) ((double) -dx / (double) length);
-    float offset = (float) (((double) (float) y0 * (double) dx - (double) (float) x0 * (double) dy) / length);
+    float offset = (float) (((double) (float) x0 * (double) dy - (double) (float) y0 * (double) dx) / length);
     float maxDeviation = 0.0f;
     if (p0 <= p1)
     {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace PageLiftLib7.Tests
 {
-    public class DetectTests
+    public unsafe class DetectTests
     {
         // Upper-left, upper-right, lower-right, lower-left: x, y.
         internal static readonly double[] PageCorners = { 120, 70, 530, 95, 500, 420, 90, 400 };
@@ -29,6 +29,17 @@ namespace PageLiftLib7.Tests
                     Assert.InRange(found[index].x, PageCorners[index * 2] - tolerance, PageCorners[index * 2] + tolerance);
                     Assert.InRange(found[index].y, PageCorners[index * 2 + 1] - tolerance, PageCorners[index * 2 + 1] + tolerance);
                 }
+            }
+        }
+
+        [Fact]
+        public void ChordDeviationIsMeasuredFromTheChordAwayFromTheOrigin()
+        {
+            // MPoints (x, y, angle) along row 10: the middle one lies 3 off the chord.
+            int[] points = { 0, 10, 0, 5, 13, 0, 10, 10, 0 };
+            fixed (int* pts = points)
+            {
+                Assert.Equal(3f, Module1.maxDeviationToLine((MPoint*) pts, 0, 2), 3);
             }
         }
 
