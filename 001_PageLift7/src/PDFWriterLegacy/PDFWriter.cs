@@ -136,7 +136,12 @@ namespace PDFWriterLegacy
                 Save();
             }
             // FileMode.Create truncates an existing file. A document still open is closed as it
-            // is, without xref or trailer.
+            // is, without xref or trailer, and the new one starts with no objects or pages.
+            m_ObjList = null;
+            m_obj = 0;
+            m_pages_obj = 0;
+            m_pageList = null;
+            m_imageNumber = 0;
             m_writer = new FileStream(outputFile, FileMode.Create, FileAccess.ReadWrite);
             EncodeWrite(PDF_VERSION);
         }
@@ -339,8 +344,9 @@ namespace PDFWriterLegacy
         //============================================================
         public void EndFile()
         {
-            // With no page written, nothing more goes out and the file is just closed.
-            if (m_pages_obj > 0)
+            // With no page written, nothing more goes out and the file is just closed. A file that
+            // a failed InsertImage closed already gets nothing more either.
+            if (m_pages_obj > 0 && m_writer != null)
             {
                 Int32 pagecount = this.m_imageNumber;
 
