@@ -48,6 +48,8 @@ namespace DsCamera
 
 
         IntPtr m_ipBuffer = IntPtr.Zero;
+        // Held while a frame is copied, and while a timed-out request is withdrawn
+        readonly object m_BufferLock = new object();
 
 
         [DllImport("Kernel32.dll", EntryPoint = "RtlMoveMemory")]
@@ -125,16 +127,21 @@ namespace DsCamera
                 // Wait for the image to be captured
                 if (!m_EventPictureReady.WaitOne(10000, false))
                 {
-                    // The wait is ten seconds. The catch below takes this exception and frees the
-                    // buffer.
+                    // The wait is ten seconds. The catch below withdraws the request, frees the
+                    // buffer and passes this exception on to the caller.
                     throw new System.Exception("Timeout waiting to get picture");
                 }
             }
             catch
             {
-                // If error Release Memory for buffer image
-                Marshal.FreeCoTaskMem(m_ipBuffer);
-                m_ipBuffer = IntPtr.Zero;
+                // If error Release Memory for buffer image; a late frame must not copy into it
+                lock (m_BufferLock)
+                {
+                    m_WantCaptured = false;
+                    Marshal.FreeCoTaskMem(m_ipBuffer);
+                    m_ipBuffer = IntPtr.Zero;
+                }
+                throw;
             }
 
             Bitmap videoImage = new Bitmap(VideoWidth, VideoHeight, Stride,
@@ -153,6 +160,7 @@ namespace DsCamera
             // GetHbitmap creates a GDI bitmap owned by the caller; deleting it here releases the
             // GDI handle once the BitmapSource has been built.
             DeleteObject(_ip);
+            videoImage.Dispose();
 
             return bitmapSource;
         }
@@ -294,8 +302,10 @@ namespace DsCamera
             }
             catch
             {
-                // An invalid device is probably loaded
-                return;
+                // An invalid device is probably loaded: the half-built graph goes, and the caller
+                // is told
+                CloseInterfaces();
+                throw;
             }
             finally
             {
@@ -428,7 +438,7 @@ namespace DsCamera
             {
                 // Keeps only plug-and-play devices whose path carries a USB vendor id ("#vid_") or
                 // a PCI vendor id ("#ven_").
-                if (device.DevicePath.ToLower().Contains(":pnp:"))
+                if (device.DevicePath != null && device.DevicePath.ToLower().Contains(":pnp:"))
                     if (device.DevicePath.ToLower().Contains("#vid_") || device.DevicePath.ToLower().Contains("#ven_"))
                     // Add a camera to the list if there is one.
                     CapturedCameras.Add(device);
@@ -621,15 +631,18 @@ namespace DsCamera
         int ISampleGrabberCB.BufferCB(double SampleTime, IntPtr pBuffer, int BufferLen)
         {
             // Test to see if we want this sample
-            if (m_WantCaptured == true)
+            lock (m_BufferLock)
             {
-                // The flag is cleared first, so each request copies exactly one frame.
-                m_WantCaptured = false;
+                if (m_WantCaptured == true)
+                {
+                    // The flag is cleared first, so each request copies exactly one frame.
+                    m_WantCaptured = false;
 
-                CopyMemory(m_ipBuffer, pBuffer, BufferLen);
+                    CopyMemory(m_ipBuffer, pBuffer, BufferLen);
 
-                // Release the thread waiting for this sample
-                m_EventPictureReady.Set();
+                    // Release the thread waiting for this sample
+                    m_EventPictureReady.Set();
+                }
             }
 
             return 0;

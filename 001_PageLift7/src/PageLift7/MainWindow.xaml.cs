@@ -295,8 +295,18 @@ namespace PageLift7
 
             // Build the filter graph
             DsCamera.ResolutionStrings res = comboResolutions.Items[comboResolutions.SelectedIndex] as DsCamera.ResolutionStrings;
-            // SetupGraph takes height before width.
-            controls.CameraDevices.SetupGraph(controls.CurrentCamera, res.Resolution.Height, res.Resolution.Width, (short)res.Resolution.BitDepth, handleMainWindow);
+            // SetupGraph takes height before width. A graph that cannot be built is reported, and
+            // the camera stage is left as Back leaves it.
+            try
+            {
+                controls.CameraDevices.SetupGraph(controls.CurrentCamera, res.Resolution.Height, res.Resolution.Width, (short)res.Resolution.BitDepth, handleMainWindow);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "PageLift");
+                controls.Back.Execute(null);
+                return;
+            }
 
             // Show the video window
             ResizeVideoWindow(comboResolutions.IsEnabled);

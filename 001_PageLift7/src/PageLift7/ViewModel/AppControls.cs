@@ -933,8 +933,8 @@ namespace PageLift7.ViewModel
         /// <summary>
         /// Every assignment runs this whole block, even for the stage already set. It first resets
         /// a shared baseline of flags, then each case overrides what differs. ShowWelcome,
-        /// ShowPlaceHolder, ShowEdit, ShowTitle, ShowShare and ShowEdges are outside the baseline,
-        /// so each keeps its previous value unless the case sets it.
+        /// ShowPlaceHolder, ShowEdit, ShowTitle and ShowEdges are outside the baseline, so each
+        /// keeps its previous value unless the case sets it.
         /// </summary>
         public AppStages Stage
         {
@@ -949,7 +949,7 @@ namespace PageLift7.ViewModel
                 ShowOriginal = Visibility.Visible; 
                 ShowPreView = ShowZoom = ShowTakePhoto = ShowLoadImage = Visibility.Collapsed;
                 ShowImageContent = Visibility.Visible; 
-                ShowCameraConfirm = ShowCameraPreview = ShowCamera = Visibility.Collapsed;
+                ShowCameraConfirm = ShowCameraPreview = ShowCamera = ShowShare = Visibility.Collapsed;
 
                 switch (Stage)
                 {
@@ -1094,13 +1094,13 @@ namespace PageLift7.ViewModel
         }
 
         /// <summary>
-        /// Each step multiplies the scale by ZoomFactor: 1 → 1.5 → 2.25. Only PreView zooms the
-        /// enhanced image; every other stage, Share included, changes the edit image. Stretch
+        /// Each step multiplies the scale by ZoomFactor: 1 → 1.5 → 2.25. PreView and Share, which
+        /// show the enhanced image, zoom it; every other stage changes the edit image. Stretch
         /// returns to Uniform in case ActualSize had set None.
         /// </summary>
         private void ZoomInImageCmd()
         {
-            if (Stage == AppStages.PreView)
+            if (Stage == AppStages.PreView || Stage == AppStages.Share)
             {
                 this.StretchEnhancedImage = Stretch.Uniform;
                 this.ScaleEnhancedImage *= this.ZoomFactor;
@@ -1121,6 +1121,10 @@ namespace PageLift7.ViewModel
         private void CameraButtonEnableDisable()
         {
             // refresh the camera list
+            if (CameraDevices != null)
+            {
+                CameraDevices.Dispose();
+            }
             CameraDevices = new DsCamera.Capture();
 
             // after initialized enable or disable 
@@ -1137,13 +1141,13 @@ namespace PageLift7.ViewModel
         }
 
         /// <summary>
-        /// In PreView the enhanced image shrinks with no lower limit. The edit image steps down
-        /// only while its scale is above the fit-to-screen scale; otherwise the command just
-        /// restores Uniform stretch.
+        /// In PreView and Share the enhanced image shrinks with no lower limit. The edit image
+        /// steps down only while its scale is above the fit-to-screen scale; otherwise the command
+        /// just restores Uniform stretch.
         /// </summary>
         private void ZoomOutImageCmd()
         {
-            if (Stage == AppStages.PreView)
+            if (Stage == AppStages.PreView || Stage == AppStages.Share)
             {
                 this.StretchEnhancedImage = Stretch.Uniform;
                 this.ScaleEnhancedImage /= this.ZoomFactor; 
@@ -1190,7 +1194,7 @@ namespace PageLift7.ViewModel
             double scaleX = 1.0;
             double scaleY = 1.0;
 
-            if (Stage == AppStages.PreView)
+            if (Stage == AppStages.PreView || Stage == AppStages.Share)
             {
                 // we must calculate the scale factor every time becasue
                 // fit to screen does not depend always of same width and height 
@@ -1229,7 +1233,7 @@ namespace PageLift7.ViewModel
         /// </summary>
         private void ActualSizeImageCmd()
         {
-            if (Stage == AppStages.PreView)
+            if (Stage == AppStages.PreView || Stage == AppStages.Share)
             {
                 // set the normal scale to actual image size
                 this.ScaleEnhancedImage = 1.0;
@@ -1361,7 +1365,7 @@ namespace PageLift7.ViewModel
                 EnhanceDocument();      
 
                 // Stage is set before the fit-to-screen call. That command scales the enhanced
-                // image only in the PreView stage, and the edit image otherwise.
+                // image only in the PreView and Share stages, and the edit image otherwise.
                 this.Stage = AppStages.PreView; 
 
                 // set the new image to fit to screen
@@ -1501,11 +1505,13 @@ namespace PageLift7.ViewModel
 
             // rotate the image according to the current configuration
             System.IO.MemoryStream outStream = new System.IO.MemoryStream();
-            Bitmap CurrentImage = new Bitmap(this._enhancedImageStream);
-            // System.Drawing's Rotate90 turns clockwise, the same direction in which
-            // RotateClockwise raises the angle.
-            CurrentImage.RotateFlip(rotateFlipType);
-            CurrentImage.Save(outStream, ImageFormat.Jpeg);
+            using (Bitmap CurrentImage = new Bitmap(this._enhancedImageStream))
+            {
+                // System.Drawing's Rotate90 turns clockwise, the same direction in which
+                // RotateClockwise raises the angle.
+                CurrentImage.RotateFlip(rotateFlipType);
+                CurrentImage.Save(outStream, ImageFormat.Jpeg);
+            }
 
             return outStream; 
         }
@@ -1589,8 +1595,8 @@ namespace PageLift7.ViewModel
             }
             catch (Exception ex)
             {
-                // Any failure, printer errors included, ends printing with no message to the user.
-                string s = ex.Message; 
+                // Any failure, printer errors included, ends printing with a message to the user.
+                MessageBox.Show(ex.Message, "PageLift");
             }
 
             CameraButtonEnableDisable(); 
@@ -1608,8 +1614,8 @@ namespace PageLift7.ViewModel
 
         /// <summary>
         /// Writes the rotated image to a temporary JPEG and starts PageLiftSendMail.exe from the
-        /// application's folder. Any failure, such as a missing executable, is ignored without a
-        /// message. This method does not delete the temporary file.
+        /// application's folder. Any failure, such as a missing executable, is shown in a message.
+        /// This method does not delete the temporary file.
         /// </summary>
         public void EmailImageCmd()
         {
@@ -1624,8 +1630,9 @@ namespace PageLift7.ViewModel
                 string arguments = string.Format(@"""{0}"" ""{1}"" ""{2}""", Resource.EmailSubject, Resource.EmailBody, currentFileName);
                 System.Diagnostics.Process.Start(appLocation, arguments); 
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "PageLift");
             }
             
             CameraButtonEnableDisable(); 
@@ -1869,8 +1876,16 @@ namespace PageLift7.ViewModel
                 this.ShowCameraConfirm = Visibility.Visible;
                 this.EnableResolutionSelection = false; 
 
-                // take the picture
-                this.SnapShot = CameraDevices.CaptureImage();
+                // take the picture; a failed capture is shown and the live preview comes back
+                try
+                {
+                    this.SnapShot = CameraDevices.CaptureImage();
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "PageLift");
+                    RetakeCmd();
+                }
             }
             else
             {
