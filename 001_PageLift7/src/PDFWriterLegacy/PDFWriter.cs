@@ -245,18 +245,18 @@ namespace PDFWriterLegacy
 
                     EncodeWrite(s);
 
-                    byte[] imageReadedByte = new byte[1024];
-                    long counterImages = 0;
-                    while (counterImages < imgLength)
+                    byte[] buffer = new byte[1024];
+                    long bytesCopied = 0;
+                    while (bytesCopied < imgLength)
                     {
-                        int byteReaded = streamImage.Read(imageReadedByte, 0, 1024);
-                        counterImages += byteReaded;
+                        int bytesRead = streamImage.Read(buffer, 0, 1024);
+                        bytesCopied += bytesRead;
 
-                        if (byteReaded == 0)
+                        if (bytesRead == 0)
                         {
                             break;
                         }
-                        m_writer.Write(imageReadedByte, 0, byteReaded);
+                        m_writer.Write(buffer, 0, bytesRead);
                     }
                     EncodeWrite("endstream\rendobj\r");
 

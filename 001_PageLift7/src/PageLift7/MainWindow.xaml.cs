@@ -338,7 +338,7 @@ namespace PageLift7
                 // Obtain the resolution ( width and height )
                 DsCamera.ResolutionStrings res = comboResolutions.Items[comboResolutions.SelectedIndex] as DsCamera.ResolutionStrings;
                 
-                double indicatedHeight = 0;
+                double scaleRatio = 0;
                 
                 int width = 0;
                 int height = 0;
@@ -351,20 +351,20 @@ namespace PageLift7
                     (mode.RotationAngle == 1010))
                 {   
                     // Calculate the scaling ratio
-                    indicatedHeight = Math.Min(borderPreview.ActualWidth / res.Resolution.Width, borderPreview.ActualHeight / res.Resolution.Height);
+                    scaleRatio = Math.Min(borderPreview.ActualWidth / res.Resolution.Width, borderPreview.ActualHeight / res.Resolution.Height);
 
                     // Scale the camera width/height
-                    width = (int)(res.Resolution.Width * m.M11 * indicatedHeight) - 3;
-                    height = (int)(res.Resolution.Height * m.M11 * indicatedHeight) - 3;
+                    width = (int)(res.Resolution.Width * m.M11 * scaleRatio) - 3;
+                    height = (int)(res.Resolution.Height * m.M11 * scaleRatio) - 3;
                 }
                 else
                 {
                     // Calculate the scaling ratio
-                    indicatedHeight = Math.Min(borderPreview.ActualWidth / res.Resolution.Height, borderPreview.ActualHeight / res.Resolution.Width);
+                    scaleRatio = Math.Min(borderPreview.ActualWidth / res.Resolution.Height, borderPreview.ActualHeight / res.Resolution.Width);
 
                     // Scale the camera width/height
-                    width = (int)(res.Resolution.Height * m.M11 * indicatedHeight) - 3;
-                    height = (int)(res.Resolution.Width * m.M11 * indicatedHeight) - 3;
+                    width = (int)(res.Resolution.Height * m.M11 * scaleRatio) - 3;
+                    height = (int)(res.Resolution.Width * m.M11 * scaleRatio) - 3;
                 }
 
                 // Calculate position of camera within the border

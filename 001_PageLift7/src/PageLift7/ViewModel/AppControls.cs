@@ -910,11 +910,11 @@ namespace PageLift7.ViewModel
         {
             get
             {
-                return this._showCameraPerview;
+                return this._showCameraPreview;
             }
             set
             {
-                SetProperty(ref _showCameraPerview, value, "ShowCameraPreview");
+                SetProperty(ref _showCameraPreview, value, "ShowCameraPreview");
             }
         }
 
@@ -1040,11 +1040,11 @@ namespace PageLift7.ViewModel
         {
             get
             {
-                return _stretchEnhanceImage; 
+                return _stretchEnhancedImage; 
             }
             set
             {
-                SetProperty(ref _stretchEnhanceImage, value, "StretchEnhancedImage");
+                SetProperty(ref _stretchEnhancedImage, value, "StretchEnhancedImage");
             }
         }
 
@@ -1784,8 +1784,8 @@ namespace PageLift7.ViewModel
             this.Stage = AppStages.TakePhoto;
             this.EnableResolutionSelection = true;
             this.CurrentResolutionIndex = 0;
-            // CurrentResolutionIndex was just set to 0, so this selects the first camera.
-            this.CurrentCamera = CameraDevices.CapturedCameras[this.CurrentResolutionIndex];
+            // select the first camera in the list
+            this.CurrentCamera = CameraDevices.CapturedCameras[0];
             this.FillResolutions();
         }
         #endregion
@@ -2542,9 +2542,9 @@ namespace PageLift7.ViewModel
         private Visibility _showEdit = Visibility.Collapsed; 
         private Visibility _showBackButton = Visibility.Hidden; 
         private Visibility _showShare = Visibility.Collapsed; 
-        private Visibility _showCameraPerview = Visibility.Collapsed; 
+        private Visibility _showCameraPreview = Visibility.Collapsed; 
         private Visibility _showCameraConfirm = Visibility.Collapsed;
-        private Stretch _stretchEnhanceImage = Stretch.Uniform; 
+        private Stretch _stretchEnhancedImage = Stretch.Uniform; 
         private Stretch _stretchEditImage = Stretch.Uniform;
         private double _scaleEditImage = 1.0; 
         private double _scaleEnhancedImage = 1.0; 
