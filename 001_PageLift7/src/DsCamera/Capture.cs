@@ -372,9 +372,8 @@ namespace DsCamera
                 // Frames, and therefore BufferCB, only flow once the graph is running.
                 mediaControl.Run();
             }
-            catch (System.Exception Ex)
+            catch (System.Exception)
             {
-                string s = Ex.Message;
             }
         }
 
@@ -613,7 +612,7 @@ namespace DsCamera
             }
         }
 
-        #region ISampleGrabberCB Members\
+        #region ISampleGrabberCB Members
 
         // This method is meant to be called from the SampleGrabber for
         // each sample.  Since the SampleGrabber also calls the BufferCB

@@ -292,9 +292,9 @@ namespace PDFWriterLegacy
             bool rValue = false;
 
             // Compute width and height in points
-            double w = (double)m_width * 72.0 / dpi;
+            double w = m_width * 72.0 / dpi;
             // Points are pixels * 72 / dpi, e.g. 2480 pixels at 300 dpi give 595.20 points.
-            double h = (double)m_height * 72.0 / dpi;
+            double h = m_height * 72.0 / dpi;
 
             if (m_obj > 0)
             {
@@ -351,7 +351,7 @@ namespace PDFWriterLegacy
                 Int32 pagecount = this.m_imageNumber;
 
                 // Replace place holder in pages container
-                m_ObjList[m_pages_obj - 1] = (ulong)(CurrentStreamPosition());
+                m_ObjList[m_pages_obj - 1] = CurrentStreamPosition();
 
                 // Written at the offset just stored for the reserved Pages number; Kids lists
                 // every page object.

@@ -128,7 +128,7 @@ namespace PageLift7
 
                 _docProcessEngine = new DocProcessEngine(enhanceImage);
 
-                // (1) RUN THE ALGORITHM TO FIND A QUADRILATERAL IN THE IMAGE
+                // RUN THE ALGORITHM TO FIND A QUADRILATERAL IN THE IMAGE
                 quad = _docProcessEngine.DetectQuadrilaterals();
 
                 // Check the results, if they are not between the corners, 

@@ -200,7 +200,7 @@ namespace PageLift7
         private void OrientationChanged(object sender, EventArgs e)
         {
             // Get the screen orientation
-            rotationChanged = (controls.Stage == ViewModel.AppControls.AppStages.TakePhoto) ? true : false;
+            rotationChanged = controls.Stage == ViewModel.AppControls.AppStages.TakePhoto;
             // A square screen counts as portrait.
             if (SystemParameters.PrimaryScreenWidth > SystemParameters.PrimaryScreenHeight)
             {
@@ -368,8 +368,7 @@ namespace PageLift7
                 }
 
                 // Calculate position of camera within the border
-                Point p = new Point();
-                p = borderPreview.TranslatePoint(new Point(0, 0), this);
+                Point p = borderPreview.TranslatePoint(new Point(0, 0), this);
                 
                 // Centres the video inside borderPreview in device pixels, plus 1. Example: with
                 // border width 800 and M11 1.5, a width of 957 gives (1200 - 957) / 2 = 121

@@ -969,7 +969,7 @@ namespace PageLift7.ViewModel
                         ShowPreView = ShowLoadImage = ShowTakePhoto = ShowTitle = ShowOriginal = Visibility.Visible; 
                         // Zoom buttons show in PreView and Share only in landscape. ScreenMode
                         // defaults to Landscape, the enum's first value.
-                        ShowZoom = ((int)ScreenMode == (int)ScreenOrientationModes.Landscape ? Visibility.Visible : Visibility.Collapsed);
+                        ShowZoom = (ScreenMode == ScreenOrientationModes.Landscape ? Visibility.Visible : Visibility.Collapsed);
                         break;
                        
                     case AppStages.Edit:
@@ -980,7 +980,7 @@ namespace PageLift7.ViewModel
                     case AppStages.Share:
                         ShowWelcome = ShowPlaceHolder = ShowEdit = Visibility.Collapsed;
                         ShowPreView = ShowLoadImage = ShowTakePhoto = ShowTitle = ShowOriginal = ShowShare = Visibility.Visible; 
-                        ShowZoom = ((int)ScreenMode == (int)ScreenOrientationModes.Landscape ? Visibility.Visible : Visibility.Collapsed);
+                        ShowZoom = (ScreenMode == ScreenOrientationModes.Landscape ? Visibility.Visible : Visibility.Collapsed);
                         break;
                    
                     case AppStages.TakePhoto:
@@ -1003,14 +1003,13 @@ namespace PageLift7.ViewModel
         }
 
         /// <summary>
-        /// Cycles 0 → 270 → 180 → 90 → 0. The assignments inside the conditional are overwritten by
-        /// the outer one, so only the chosen value counts. Starting from 0, 90, 180 or 270, the
-        /// angle stays among the four values RotateImagePerUserAction handles.
+        /// Cycles 0 → 270 → 180 → 90 → 0. Starting from 0, 90, 180 or 270, the angle stays among the
+        /// four values RotateImagePerUserAction handles.
         /// </summary>
         private void RotateCounterClockwiseCmd()
         {
             // update rotation angle according to current rotation angle value
-            RotationAngle = RotationAngle !=  0 ? RotationAngle = RotationAngle - 90 : RotationAngle = 270;
+            RotationAngle = RotationAngle != 0 ? RotationAngle - 90 : 270;
 
             CameraButtonEnableDisable(); 
         }
@@ -1030,7 +1029,7 @@ namespace PageLift7.ViewModel
         private void RotateClockwiseCmd()
         {
             // update rotation angle according to current rotation angle value
-            RotationAngle = RotationAngle != 270 ? RotationAngle = RotationAngle + 90 : RotationAngle = 0;
+            RotationAngle = RotationAngle != 270 ? RotationAngle + 90 : 0;
 
             CameraButtonEnableDisable(); 
         }
@@ -1283,7 +1282,7 @@ namespace PageLift7.ViewModel
                 CameraDevices.Dispose();
             }
 
-            Stage = (EnhancedImageSource != null) ? AppStages.PreView : AppStages.PlaceHolder; ;
+            Stage = (EnhancedImageSource != null) ? AppStages.PreView : AppStages.PlaceHolder;
 
             CameraButtonEnableDisable(); 
         }
@@ -2090,15 +2089,14 @@ namespace PageLift7.ViewModel
         /// <returns></returns>
         public bool FindCamera(DsDevice dev)
         {
-            DsDevice currentCamera = CurrentCamera;
             CameraDevices.GetCameraDevices();
             
             bool bRes = false;
             for (int i = 0; i < CameraDevices.CapturedCameras.Count; i++)
             {
                 // Cameras are matched by display name, so two devices with the same name cannot be
-                // told apart. CurrentCamera must not be null.
-                if (CameraDevices.CapturedCameras[i].Name == currentCamera.Name)
+                // told apart. dev must not be null.
+                if (CameraDevices.CapturedCameras[i].Name == dev.Name)
                 {
                     bRes = true;
                     break;
