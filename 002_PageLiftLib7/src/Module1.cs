@@ -240,10 +240,10 @@ internal partial class Module1
           {
             if (row >= 30 && row <= height - 30 && col >= 30 && col <= width - 30)
             {
-              if ((double) *value < (double) thL)
+              if (*value < thL)
                 *value = 0.0f;
             }
-            else if ((double) *value < (double) thH)
+            else if (*value < thH)
               *value = 0.0f;
             col = col + 1;
             value = value + 1;
@@ -320,7 +320,7 @@ internal partial class Module1
             }
           }
           ratio = (float) ((double) (float) bottomCount / (double) bandArea);
-          if ((double) ratio < (double) coverage)
+          if (ratio < coverage)
             coverage = ratio;
           int bandCols = width / 4;
           int leftCount = 0;
@@ -335,7 +335,7 @@ internal partial class Module1
           }
           float sideArea = height * bandCols;
           ratio = (float) ((double) (float) leftCount / (double) sideArea);
-          if ((double) ratio < (double) coverage)
+          if (ratio < coverage)
             coverage = ratio;
           int rightCount = 0;
           for (int row = 0; row < height; ++row)
@@ -348,7 +348,7 @@ internal partial class Module1
             }
           }
           ratio = (float) ((double) (float) rightCount / (double) sideArea);
-          if ((double) ratio < (double) coverage)
+          if (ratio < coverage)
             coverage = ratio;
           // An empty mask stores zero grey level, zero fraction and zero coverage.
           if (count == 0)
@@ -398,7 +398,7 @@ internal partial class Module1
   /// </summary>
   internal static float sRGB2Linear(byte bSRGB)
   {
-    return (int) bSRGB >= 10 ? (float) (Math.Pow(((double) bSRGB / (double) byte.MaxValue + 0.055) / 1.055, 2.4) * (double) byte.MaxValue) : (float) ((double) bSRGB / (double) byte.MaxValue / 12.92 * (double) byte.MaxValue);
+    return bSRGB >= 10 ? (float) (Math.Pow(((double) bSRGB / (double) byte.MaxValue + 0.055) / 1.055, 2.4) * (double) byte.MaxValue) : (float) ((double) bSRGB / (double) byte.MaxValue / 12.92 * (double) byte.MaxValue);
   }
 
   /// <summary>
@@ -520,7 +520,7 @@ internal partial class Module1
       high = 255;
     }
     int range = high - low;
-    double mid = (double) (high + low) * 0.5;
+    double mid = (high + low) * 0.5;
     for (int index = 0; index < 256; ++index)
     {
       int value = index + brightness;
@@ -834,7 +834,7 @@ internal partial class Module1
     MPoint* point = (MPoint*) ((nint) pts + si * 12 + 8);
     for (int index = 0; index < np; ++index)
     {
-      values[index] = (int) (double) *(float*) point;
+      values[index] = (int) *(float*) point;
       point = (MPoint*) ((nint) point + 12);
     }
     // Shell sort with halving gaps in descending order; the first pass, with gap np, does nothing.
@@ -895,7 +895,7 @@ internal partial class Module1
         if (x >= 0)
         {
           float deviation = (float) Math.Abs((double) (float) (offset - (double) (float) x * (double) normalX - (double) (float) *(int*) ((nint) point + 4) * (double) normalY));
-          if ((double) deviation > (double) maxDeviation)
+          if (deviation > maxDeviation)
             maxDeviation = deviation;
         }
         point = (MPoint*) ((nint) point + 12);
@@ -948,7 +948,7 @@ internal partial class Module1
     float angle;
     // Fits y on x or x on y, whichever spread is larger, so near-vertical runs do not blow up the
     // slope.
-    if ((double) (float) Math.Abs((double) denomX) > (double) (float) Math.Abs((double) denomY))
+    if (Math.Abs(denomX) > Math.Abs(denomY))
     {
       float slope = (float) (numerator / denomX);
       float intercept = (float) (((double) sumXY * (double) sumX - (double) sumY * (double) sumXX) / denomX);
@@ -1004,10 +1004,10 @@ internal partial class Module1
       LINE* linePtr = lines;
       do
       {
-        if ((int) *(sbyte*) (index + (nint) avail) != 0 && *(int*) ((nint) linePtr + 4 + 24) != *(int*) ((nint) aline + 28) && !((float) Math.Abs((double) ((double) *(float*) ((nint) aline + 4) - (double) *(float*) ((nint) linePtr + 4))) > 20f) && Module1.angDiff((int) (double) *(float*) aline, (int) (double) *(float*) linePtr) <= 10)
+        if (*(sbyte*) (index + (nint) avail) != 0 && *(int*) ((nint) linePtr + 4 + 24) != *(int*) ((nint) aline + 28) && !((float) Math.Abs((double) ((double) *(float*) ((nint) aline + 4) - (double) *(float*) ((nint) linePtr + 4))) > 20f) && Module1.angDiff((int) *(float*) aline, (int) *(float*) linePtr) <= 10)
         {
           float dist = Module1.matchDist(linePtr, aline, dir, minLen, maxGap, 2.5f);
-          if (!(dist > 1.1) && (double) dist < (double) bestDist)
+          if (!(dist > 1.1) && dist < bestDist)
           {
             bestDist = dist;
             bestIndex = index;
@@ -1043,7 +1043,7 @@ internal partial class Module1
           float area = *(float*) ((nint) sideData - 4) / 36f;
           if (area < 100.0)
             area = 100f;
-          float scale = (float) Math.Sqrt((double) area);
+          float scale = (float) Math.Sqrt(area);
           float gap1 = *(float*) ((nint) sideData + 16);
           float penalty1;
           if (gap1 > 0f)
@@ -1289,7 +1289,7 @@ internal partial class Module1
     }
     // The 2D kernel is the outer product of the 1D kernel with itself, so dividing the 1D taps by
     // sqrt of the 2D sum makes the separable 2D kernel sum to 1.
-    float norm = (float) Math.Sqrt((double) total);
+    float norm = (float) Math.Sqrt(total);
     int index2 = 0;
     if (0 < halfCount)
     {
@@ -1597,18 +1597,18 @@ internal partial class Module1
   /// </summary>
   internal static unsafe Quadrilateral ConvertQUADRILATERALToQuadrilateral(QUADRILATERAL* pQuad)
   {
-    Quadrilateral quadrilateral = (Quadrilateral) null;
-    if ((long) pQuad != 0L)
+    Quadrilateral quadrilateral = null;
+    if (pQuad != null)
     {
       quadrilateral = new Quadrilateral();
-      quadrilateral.UpperLeftCorner.x = (int) (double) *(float*) ((nint) pQuad + 4);
-      quadrilateral.UpperLeftCorner.y = (int) (double) *(float*) pQuad;
-      quadrilateral.UpperRightCorner.x = (int) (double) *(float*) ((nint) pQuad + 28);
-      quadrilateral.UpperRightCorner.y = (int) (double) *(float*) ((nint) pQuad + 24);
-      quadrilateral.LowerRightCorner.x = (int) (double) *(float*) ((nint) pQuad + 52);
-      quadrilateral.LowerRightCorner.y = (int) (double) *(float*) ((nint) pQuad + 48);
-      quadrilateral.LowerLeftCorner.x = (int) (double) *(float*) ((nint) pQuad + 76);
-      quadrilateral.LowerLeftCorner.y = (int) (double) *(float*) ((nint) pQuad + 72);
+      quadrilateral.UpperLeftCorner.x = (int) *(float*) ((nint) pQuad + 4);
+      quadrilateral.UpperLeftCorner.y = (int) *(float*) pQuad;
+      quadrilateral.UpperRightCorner.x = (int) *(float*) ((nint) pQuad + 28);
+      quadrilateral.UpperRightCorner.y = (int) *(float*) ((nint) pQuad + 24);
+      quadrilateral.LowerRightCorner.x = (int) *(float*) ((nint) pQuad + 52);
+      quadrilateral.LowerRightCorner.y = (int) *(float*) ((nint) pQuad + 48);
+      quadrilateral.LowerLeftCorner.x = (int) *(float*) ((nint) pQuad + 76);
+      quadrilateral.LowerLeftCorner.y = (int) *(float*) ((nint) pQuad + 72);
     }
     return quadrilateral;
   }
@@ -1620,16 +1620,16 @@ internal partial class Module1
     QUADRILATERAL* pQuad,
     Quadrilateral quadrilateral)
   {
-    if ((long) pQuad == 0L || quadrilateral == null)
+    if (pQuad == null || quadrilateral == null)
       return;
-    *(float*) ((nint) pQuad + 4) = (float) quadrilateral.UpperLeftCorner.x;
-    *(float*) pQuad = (float) quadrilateral.UpperLeftCorner.y;
-    *(float*) ((nint) pQuad + 28) = (float) quadrilateral.UpperRightCorner.x;
-    *(float*) ((nint) pQuad + 24) = (float) quadrilateral.UpperRightCorner.y;
-    *(float*) ((nint) pQuad + 52) = (float) quadrilateral.LowerRightCorner.x;
-    *(float*) ((nint) pQuad + 48) = (float) quadrilateral.LowerRightCorner.y;
-    *(float*) ((nint) pQuad + 76) = (float) quadrilateral.LowerLeftCorner.x;
-    *(float*) ((nint) pQuad + 72) = (float) quadrilateral.LowerLeftCorner.y;
+    *(float*) ((nint) pQuad + 4) = quadrilateral.UpperLeftCorner.x;
+    *(float*) pQuad = quadrilateral.UpperLeftCorner.y;
+    *(float*) ((nint) pQuad + 28) = quadrilateral.UpperRightCorner.x;
+    *(float*) ((nint) pQuad + 24) = quadrilateral.UpperRightCorner.y;
+    *(float*) ((nint) pQuad + 52) = quadrilateral.LowerRightCorner.x;
+    *(float*) ((nint) pQuad + 48) = quadrilateral.LowerRightCorner.y;
+    *(float*) ((nint) pQuad + 76) = quadrilateral.LowerLeftCorner.x;
+    *(float*) ((nint) pQuad + 72) = quadrilateral.LowerLeftCorner.y;
   }
 
   internal static void InitCos40_16()
@@ -1652,16 +1652,16 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void DrawLinesRed(RGBImage* image, LINE* lines, int nLines)
   {
-    if ((long) lines == 0L || nLines < 1 || 0 >= nLines)
+    if (lines == null || nLines < 1)
       return;
     LINE* linePtr = (LINE*) ((nint) lines + 20);
     int remaining = nLines;
     do
     {
       float angle = *(float*) ((nint) linePtr - 20) * 0.017453292f;
-      double cos = (double) (float) Math.Cos((double) angle);
-      double sin = (double) (float) Math.Sin((double) angle);
-      double rho = (double) *(float*) ((nint) linePtr - 16);
+      double cos = (double) (float) Math.Cos(angle);
+      double sin = (double) (float) Math.Sin(angle);
+      double rho = *(float*) ((nint) linePtr - 16);
       // A line with |cos| below |sin| is drawn stepping rows between its two end values, solving
       // for the column.
       if (Math.Abs(cos) < Math.Abs(sin))
@@ -1670,15 +1670,15 @@ internal partial class Module1
         float end2 = *(float*) linePtr;
         int start;
         int end;
-        if ((double) end1 < (double) end2)
+        if (end1 < end2)
         {
-          start = (int) (double) end1;
-          end = (int) (double) end2;
+          start = (int) end1;
+          end = (int) end2;
         }
         else
         {
-          start = (int) (double) end2;
-          end = (int) (double) end1;
+          start = (int) end2;
+          end = (int) end1;
         }
         for (int row = start; row <= end; ++row)
         {
@@ -1713,15 +1713,15 @@ internal partial class Module1
         float end2 = *(float*) ((nint) linePtr + 4);
         int start;
         int end;
-        if ((double) end1 < (double) end2)
+        if (end1 < end2)
         {
-          start = (int) (double) end1;
-          end = (int) (double) end2;
+          start = (int) end1;
+          end = (int) end2;
         }
         else
         {
-          start = (int) (double) end2;
-          end = (int) (double) end1;
+          start = (int) end2;
+          end = (int) end1;
         }
         int offset = start * 3;
         for (int col = start; col <= end; ++col)
@@ -1764,22 +1764,22 @@ internal partial class Module1
     float b2 = *(float*) ((nint) p2 + 4);
     float b1 = *(float*) ((nint) p1 + 4);
     float deltaB = (float) ((double) b2 - (double) b1);
-    if ((double) (float) Math.Abs((double) deltaA) > (double) (float) Math.Abs((double) deltaB))
+    if (Math.Abs(deltaA) > Math.Abs(deltaB))
     {
       double slope = (double) deltaB / (double) deltaA;
       float step = (float) slope;
       float intercept = (float) (b1 - a1 * slope);
       int start;
       int end;
-      if ((double) a1 < (double) a2)
+      if (a1 < a2)
       {
-        start = (int) (double) a1;
-        end = (int) (double) a2;
+        start = (int) a1;
+        end = (int) a2;
       }
       else
       {
-        start = (int) (double) a2;
-        end = (int) (double) a1;
+        start = (int) a2;
+        end = (int) a1;
       }
       for (int row = start; row <= end; ++row)
       {
@@ -1815,15 +1815,15 @@ internal partial class Module1
       float intercept = (float) (a1 - b1 * slope);
       int start;
       int end;
-      if ((double) b1 < (double) b2)
+      if (b1 < b2)
       {
-        start = (int) (double) b1;
-        end = (int) (double) b2;
+        start = (int) b1;
+        end = (int) b2;
       }
       else
       {
-        start = (int) (double) b2;
-        end = (int) (double) b1;
+        start = (int) b2;
+        end = (int) b1;
       }
       int offset = start * 3;
       for (int col = start; col <= end; ++col)
@@ -2296,7 +2296,7 @@ internal partial class Module1
         *(float*) ((nint) vp + 4) = float.MaxValue;
       else
         *(float*) ((nint) vp + 4) = float.MinValue;
-      float direction = (float) Math.Atan2((double) ny, (double) nx);
+      float direction = (float) Math.Atan2(ny, nx);
       *(float*) ((nint) vp + 20) = direction;
       *(float*) ((nint) vp + 24) = Module1.kq;
       *(float*) ((nint) vp + 28) = direction;
@@ -2322,7 +2322,7 @@ internal partial class Module1
       return 0;
     double len = len1;
     float lenSquared = (float) (len * len);
-    if ((double) dist1 < (double) lenSquared && (double) dist2 < (double) lenSquared)
+    if (dist1 < lenSquared && dist2 < lenSquared)
       return 0;
     dy = (double) vpY - (double) y3;
     dx = (double) vpX - (double) x3;
@@ -2336,26 +2336,26 @@ internal partial class Module1
       return 0;
     len = len2;
     lenSquared = (float) (len * len);
-    if ((double) dist3 < (double) lenSquared && (double) dist4 < (double) lenSquared)
+    if (dist3 < lenSquared && dist4 < lenSquared)
       return 0;
     float separation1;
-    if ((double) dist1 > (double) dist2)
+    if (dist1 > dist2)
       separation1 = (float) ((double) (float) Math.Abs((double) (float) (((double) y3 - (double) y1) * dx2 - ((double) x3 - (double) x1) * dy2)) / (double) len2);
     else
       separation1 = (float) ((double) (float) Math.Abs((double) (float) (((double) y3 - (double) y2) * dx2 - ((double) x3 - (double) x2) * dy2)) / (double) len2);
     float separation2;
-    if ((double) dist3 > (double) dist4)
+    if (dist3 > dist4)
       separation2 = (float) ((double) (float) Math.Abs((double) (float) (((double) y2 - (double) y3) * dx1 - ((double) x2 - (double) x3) * dy1)) / (double) len1);
     else
       separation2 = (float) ((double) (float) Math.Abs((double) (float) (((double) y2 - (double) y4) * dx1 - ((double) x2 - (double) x4) * dy1)) / (double) len1);
-    float maxSeparation = (double) separation1 > (double) separation2 ? separation1 : separation2;
+    float maxSeparation = separation1 > separation2 ? separation1 : separation2;
     *(float*) ((nint) vp + 32) = maxSeparation;
     // Line pairs closer than 30 pixels are rejected as too close to set a direction.
     if (maxSeparation < 30.0)
       return 0;
-    *(float*) ((nint) vp + 20) = (float) Math.Atan2((double) ny, (double) nx);
+    *(float*) ((nint) vp + 20) = (float) Math.Atan2(ny, nx);
     float w = *(float*) ((nint) vp + 16);
-    *(float*) ((nint) vp + 24) = (float) Math.Acos((double) w);
+    *(float*) ((nint) vp + 24) = (float) Math.Acos(w);
     *(float*) ((nint) vp + 28) = Module1.computeBiSector(line1p1, line1p2, line2p1, line2p2, vp);
     return 1;
   }
@@ -2372,8 +2372,8 @@ internal partial class Module1
     {
       float current = coords[index * 2 + 1];
       float prior = coords[previous * 2 + 1];
-      int currentAbove = (double) current > (double) testy ? 1 : 0;
-      int priorAbove = (double) prior > (double) testy ? 1 : 0;
+      int currentAbove = current > testy ? 1 : 0;
+      int priorAbove = prior > testy ? 1 : 0;
       if (currentAbove != priorAbove)
       {
         float currentX = coords[index * 2];
