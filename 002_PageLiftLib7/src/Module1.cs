@@ -175,19 +175,19 @@ internal partial class Module1
     int x3 = *(int*) ((nint) corner + 24);
     int y3 = *(int*) ((nint) corner + 28);
     double dx = (float) (x0 - x1);
-    double side01 = (float) Math.Sqrt((double) (float) ((float) ((y0 - y1) * (y0 - y1)) + dx * dx));
+    double side01 = (float) Math.Sqrt((float) ((float) ((y0 - y1) * (y0 - y1)) + dx * dx));
     dx = (float) (x1 - x2);
-    double side12 = (float) Math.Sqrt((double) (float) ((float) ((y1 - y2) * (y1 - y2)) + dx * dx));
+    double side12 = (float) Math.Sqrt((float) ((float) ((y1 - y2) * (y1 - y2)) + dx * dx));
     dx = (float) (x0 - x2);
-    double diagonal = (float) Math.Sqrt((double) (float) ((float) ((y0 - y2) * (y0 - y2)) + dx * dx));
+    double diagonal = (float) Math.Sqrt((float) ((float) ((y0 - y2) * (y0 - y2)) + dx * dx));
     // Semi-perimeter of triangle 0-1-2; e.g. a 3-4-5 triangle gives s 6 and area sqrt(6*3*2*1) =
     // 6.
     double s = (side12 + side01 + diagonal) * 0.5;
     double area1 = Math.Sqrt((s - side01) * s * (s - side12) * (s - diagonal));
     dx = (float) (x3 - x2);
-    double side23 = (float) Math.Sqrt((double) (float) ((float) ((y3 - y2) * (y3 - y2)) + dx * dx));
+    double side23 = (float) Math.Sqrt((float) ((float) ((y3 - y2) * (y3 - y2)) + dx * dx));
     dx = (float) (x0 - x3);
-    double side30 = (float) Math.Sqrt((double) (float) ((float) ((y0 - y3) * (y0 - y3)) + dx * dx));
+    double side30 = (float) Math.Sqrt((float) ((float) ((y0 - y3) * (y0 - y3)) + dx * dx));
     s = (side23 + diagonal + side30) * 0.5;
     return Math.Sqrt((s - diagonal) * s * (s - side23) * (s - side30)) + area1;
   }
@@ -386,7 +386,7 @@ internal partial class Module1
     int index = 0;
     do
     {
-      *(byte*) (index + (nint) lut) = (byte) (uint) (double) (float) ((float) Math.Pow((double) (float) (index / 255.0), (double) cgamma) * 255.0);
+      *(byte*) (index + (nint) lut) = (byte) (uint) (double) (float) ((float) Math.Pow((float) (index / 255.0), cgamma) * 255.0);
       index = index + 1;
     }
     while (index < 256);
@@ -879,7 +879,7 @@ internal partial class Module1
     float dy = *(int*) ((nint) last + 4) - y0;
     double dyd = dy;
     double dxd = dx;
-    float length = (float) Math.Sqrt((double) (float) (dxd * dxd + dyd * dyd));
+    float length = (float) Math.Sqrt((float) (dxd * dxd + dyd * dyd));
     // Unit normal of the chord; coincident end points give length 0 and NaN deviations.
     float normalX = (float) ((double) dy / (double) length);
     float normalY = (float) ((double) -dx / (double) length);
@@ -952,8 +952,8 @@ internal partial class Module1
     {
       float slope = (float) (numerator / denomX);
       float intercept = (float) (((double) sumXY * (double) sumX - (double) sumY * (double) sumXX) / denomX);
-      *rho = (float) ((double) (float) Math.Abs((double) intercept) / (double) (float) Math.Sqrt((double) (float) ((double) slope * slope + 1.0)));
-      angle = (float) ((float) Math.Atan2((double) (float) numerator, (double) denomX) * 57.295780181884766);
+      *rho = (float) ((double) (float) Math.Abs((double) intercept) / (double) (float) Math.Sqrt((float) ((double) slope * slope + 1.0)));
+      angle = (float) ((float) Math.Atan2((float) numerator, denomX) * 57.295780181884766);
       *theta = angle;
       if (angle < 0f)
         *theta = angle + 180f;
@@ -969,8 +969,8 @@ internal partial class Module1
     {
       float slope = (float) (numerator / denomY);
       float intercept = (float) (((double) sumXY * (double) sumY - (double) sumYY * (double) sumX) / denomY);
-      *rho = (float) ((double) (float) Math.Abs((double) intercept) / (double) (float) Math.Sqrt((double) (float) ((double) slope * slope + 1.0)));
-      angle = (float) ((float) Math.Atan2((double) (float) numerator, (double) denomY) * 57.295780181884766);
+      *rho = (float) ((double) (float) Math.Abs((double) intercept) / (double) (float) Math.Sqrt((float) ((double) slope * slope + 1.0)));
+      angle = (float) ((float) Math.Atan2((float) numerator, denomY) * 57.295780181884766);
       *theta = angle;
       if (angle < 0f)
         *theta = angle + 180f;
@@ -1049,7 +1049,7 @@ internal partial class Module1
           if (gap1 > 0f)
           {
             // Gap penalty is 5*sqrt(gap/area), capped at 0.5; e.g. gap 1 over area 100 gives 0.5.
-            penalty1 = (float) Math.Sqrt((double) (gap1 / area)) * 5f;
+            penalty1 = (float) Math.Sqrt(gap1 / area) * 5f;
             if (penalty1 > 0.5f)
               penalty1 = 0.5f;
           }
@@ -1059,7 +1059,7 @@ internal partial class Module1
           float penalty2;
           if (gap2 > 0f)
           {
-            penalty2 = (float) Math.Sqrt((double) (gap2 / area)) * 5f;
+            penalty2 = (float) Math.Sqrt(gap2 / area) * 5f;
             if (penalty2 > 0.5f)
               penalty2 = 0.5f;
           }
@@ -1080,12 +1080,12 @@ internal partial class Module1
                 *score = (float) (1.0 - penalty1);
               else
               {
-                value = (float) ((double) (float) Math.Sqrt((double) (dist8 / area)) - penalty1);
+                value = (float) ((double) (float) Math.Sqrt(dist8 / area) - penalty1);
                 *score = value;
                 if (value < 0f)
                   *score = 0f;
               }
-              *nextScore = dist12 > area ? 0f : (float) (1.0 - (float) Math.Sqrt((double) (dist12 / area)));
+              *nextScore = dist12 > area ? 0f : (float) (1.0 - (float) Math.Sqrt(dist12 / area));
             }
             else
             {
@@ -1093,12 +1093,12 @@ internal partial class Module1
                 *nextScore = (float) (1.0 - penalty1);
               else
               {
-                value = (float) ((double) (float) Math.Sqrt((double) (dist12 / area)) - penalty1);
+                value = (float) ((double) (float) Math.Sqrt(dist12 / area) - penalty1);
                 *nextScore = value;
                 if (value < 0f)
                   *nextScore = 0f;
               }
-              *score = dist8 > area ? 0f : (float) (1.0 - (float) Math.Sqrt((double) (dist8 / area)));
+              *score = dist8 > area ? 0f : (float) (1.0 - (float) Math.Sqrt(dist8 / area));
             }
           }
           else if (owner2 >= 0 && owner1 < 0)
@@ -1111,12 +1111,12 @@ internal partial class Module1
                 *score = (float) (1.0 - penalty2);
               else
               {
-                value = (float) ((double) (float) Math.Sqrt((double) (dist0 / area)) - penalty2);
+                value = (float) ((double) (float) Math.Sqrt(dist0 / area) - penalty2);
                 *score = value;
                 if (value < 0f)
                   *score = 0f;
               }
-              *nextScore = dist4 > area ? 0f : (float) (1.0 - (float) Math.Sqrt((double) (dist4 / area)));
+              *nextScore = dist4 > area ? 0f : (float) (1.0 - (float) Math.Sqrt(dist4 / area));
             }
             else
             {
@@ -1124,12 +1124,12 @@ internal partial class Module1
                 *nextScore = (float) (1.0 - penalty2);
               else
               {
-                value = (float) ((double) (float) Math.Sqrt((double) (dist4 / area)) - penalty2);
+                value = (float) ((double) (float) Math.Sqrt(dist4 / area) - penalty2);
                 *nextScore = value;
                 if (value < 0f)
                   *nextScore = 0f;
               }
-              *score = dist0 > area ? 0f : (float) (1.0 - (float) Math.Sqrt((double) (dist0 / area)));
+              *score = dist0 > area ? 0f : (float) (1.0 - (float) Math.Sqrt(dist0 / area));
             }
           }
           else if (owner1 < 0 && owner2 < 0)
@@ -1143,9 +1143,9 @@ internal partial class Module1
               if (dist0 > area)
                 *score = 0f;
               else if (dist8 > area)
-                *score = (float) (1.0 - (float) Math.Sqrt((double) (dist0 / area)));
+                *score = (float) (1.0 - (float) Math.Sqrt(dist0 / area));
               else
-                *score = (float) (((double) (float) Math.Sqrt((double) dist8) - (double) (float) Math.Sqrt((double) dist0)) / scale);
+                *score = (float) (((double) (float) Math.Sqrt(dist8) - (double) (float) Math.Sqrt(dist0)) / scale);
               float dist12 = *(float*) ((nint) sideData + 12);
               if (dist12 > area)
                 *nextScore = 0f;
@@ -1153,9 +1153,9 @@ internal partial class Module1
               {
                 float dist4 = *(float*) ((nint) sideData + 4);
                 if (dist4 > area)
-                  *nextScore = (float) (1.0 - (float) Math.Sqrt((double) (dist12 / area)));
+                  *nextScore = (float) (1.0 - (float) Math.Sqrt(dist12 / area));
                 else
-                  *nextScore = (float) (((double) (float) Math.Sqrt((double) dist4) - (double) (float) Math.Sqrt((double) dist12)) / scale);
+                  *nextScore = (float) (((double) (float) Math.Sqrt(dist4) - (double) (float) Math.Sqrt(dist12)) / scale);
               }
             }
             else
@@ -1163,9 +1163,9 @@ internal partial class Module1
               if (dist8 > area)
                 *score = 0f;
               else if (dist0 > area)
-                *score = (float) (1.0 - (float) Math.Sqrt((double) (dist8 / area)));
+                *score = (float) (1.0 - (float) Math.Sqrt(dist8 / area));
               else
-                *score = (float) (((double) (float) Math.Sqrt((double) dist0) - (double) (float) Math.Sqrt((double) dist8)) / scale);
+                *score = (float) (((double) (float) Math.Sqrt(dist0) - (double) (float) Math.Sqrt(dist8)) / scale);
               float dist4 = *(float*) ((nint) sideData + 4);
               if (dist4 > area)
                 *nextScore = 0f;
@@ -1173,9 +1173,9 @@ internal partial class Module1
               {
                 float dist12 = *(float*) ((nint) sideData + 12);
                 if (dist12 > area)
-                  *nextScore = (float) (1.0 - (float) Math.Sqrt((double) (dist4 / area)));
+                  *nextScore = (float) (1.0 - (float) Math.Sqrt(dist4 / area));
                 else
-                  *nextScore = (float) (((double) (float) Math.Sqrt((double) dist12) - (double) (float) Math.Sqrt((double) dist4)) / scale);
+                  *nextScore = (float) (((double) (float) Math.Sqrt(dist12) - (double) (float) Math.Sqrt(dist4)) / scale);
               }
             }
           }
@@ -1255,7 +1255,7 @@ internal partial class Module1
       do
       {
         float position = (float) ((double) offset * (double) step);
-        *(float*) (index1 * 4 + (nint) m_cache) = (float) Math.Exp((double) (float) ((double) -position * (double) position));
+        *(float*) (index1 * 4 + (nint) m_cache) = (float) Math.Exp((float) ((double) -position * (double) position));
         index1 = index1 + 1;
         ++offset;
       }
@@ -2246,14 +2246,14 @@ internal partial class Module1
     float y2 = *(float*) ((nint) line1p2 + 4);
     double dy1 = (double) y2 - (double) y1;
     double dx1 = (double) x2 - (double) x1;
-    float len1 = (float) Math.Sqrt((double) (float) (dx1 * dx1 + dy1 * dy1));
+    float len1 = (float) Math.Sqrt((float) (dx1 * dx1 + dy1 * dy1));
     float x3 = *(float*) line2p1;
     float y3 = *(float*) ((nint) line2p1 + 4);
     float x4 = *(float*) line2p2;
     float y4 = *(float*) ((nint) line2p2 + 4);
     double dy2 = (double) y4 - (double) y3;
     double dx2 = (double) x4 - (double) x3;
-    float len2 = (float) Math.Sqrt((double) (float) (dx2 * dx2 + dy2 * dy2));
+    float len2 = (float) Math.Sqrt((float) (dx2 * dx2 + dy2 * dy2));
     // Rejects pairs whose angle is over the limit: |cos| must reach cosMaxAng.
     if ((double) (float) Math.Abs((double) (float) (dx2 * dx1 + dy2 * dy1)) < (double) (float) ((double) len1 * (double) cosMaxAng * len2))
       return 0;
@@ -2277,7 +2277,7 @@ internal partial class Module1
     double vy = *(float*) ((nint) vp + 12);
     double vx = *(float*) ((nint) vp + 8);
     double vw = *(float*) ((nint) vp + 16);
-    float norm = (float) Math.Sqrt((double) (float) (vx * vx + vy * vy + vw * vw));
+    float norm = (float) Math.Sqrt((float) (vx * vx + vy * vy + vw * vw));
     float nx = (float) ((double) *(float*) ((nint) vp + 8) / (double) norm);
     *(float*) ((nint) vp + 8) = nx;
     float ny = (float) ((double) *(float*) ((nint) vp + 12) / (double) norm);
