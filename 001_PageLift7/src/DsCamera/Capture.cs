@@ -190,8 +190,7 @@ namespace DsCamera
                 hr = m_FilterGraph.AddSourceFilterForMoniker(dev.Mon, null, dev.Name, out capFilter);
                 DsError.ThrowExceptionForHR(hr);
 
-                if (pCaptureOut == null)
-                    pCaptureOut = DsFindPin.ByCategory(capFilter, PinCategory.Preview, 0);
+                pCaptureOut = DsFindPin.ByCategory(capFilter, PinCategory.Preview, 0);
 
                 // Cameras without a preview pin get a SmartTee on their capture pin. The tee's
                 // "Capture" output then feeds the chain, and the format is set on the raw capture
@@ -338,8 +337,6 @@ namespace DsCamera
                     output = null;
                 }
             }
-
-            return;
         }
 
 

@@ -121,11 +121,10 @@ namespace PageLift7
             if (ellipseCaptured)
             {
                 // Get the position of mouse relative to the "edit image"
-                double x;
                 // Positions are taken relative to EditImage, so corner margins are in image
                 // coordinates.
+                double x = e.GetPosition(EditImage).X;
                 double y = e.GetPosition(EditImage).Y;
-                x = e.GetPosition(EditImage).X;
 
                 // Corner cannot go outside the image
                 KeepWithinImageBoundary(ref x, ref y);
