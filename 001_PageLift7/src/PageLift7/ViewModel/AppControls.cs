@@ -1993,12 +1993,12 @@ namespace PageLift7.ViewModel
             this.EditImageDpi = 96.0; 
 
             // create a jpegEncoded to send stream to PageLift and process
-            JpegBitmapEncoder outStream = new JpegBitmapEncoder();
+            JpegBitmapEncoder encoder = new JpegBitmapEncoder();
             // The snapshot is re-encoded as JPEG, so detection gets the same kind of stream as for
             // a loaded file.
-            outStream.Frames.Add(BitmapFrame.Create(SnapShot));
+            encoder.Frames.Add(BitmapFrame.Create(SnapShot));
             System.IO.MemoryStream stream = new System.IO.MemoryStream();
-            outStream.Save(stream);
+            encoder.Save(stream);
             DetectQuadrilateral(stream);
             EnhanceDocument();
             // Closed only after EnhanceDocument. Detection reads this stream, while the
