@@ -152,14 +152,14 @@ namespace DsCamera
             // the frame upright.
             videoImage.RotateFlip(RotateFlipType.Rotate180FlipX);
 
-            IntPtr _ip = videoImage.GetHbitmap();
+            IntPtr hBitmap = videoImage.GetHbitmap();
             BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                 _ip, IntPtr.Zero, Int32Rect.Empty,
+                 hBitmap, IntPtr.Zero, Int32Rect.Empty,
                  BitmapSizeOptions.FromEmptyOptions());
 
             // GetHbitmap creates a GDI bitmap owned by the caller; deleting it here releases the
             // GDI handle once the BitmapSource has been built.
-            DeleteObject(_ip);
+            DeleteObject(hBitmap);
             videoImage.Dispose();
 
             return bitmapSource;
