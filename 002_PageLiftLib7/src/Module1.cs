@@ -2521,7 +2521,7 @@ internal partial class Module1
   internal static unsafe int KeepAliveCallback(void* cookie)
   {
     // The body only keeps a value alive and returns 0, so the call acts as a no-op callback.
-    GC.KeepAlive((object) int.MaxValue);
+    GC.KeepAlive(int.MaxValue);
     return 0;
   }
 
@@ -2529,12 +2529,7 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool NeedsInitialization()
   {
-    int result;
-    if (rv() && !Module1.lw || rw() && !Module1.ly && Module1.__native_startup_state == __enative_startup_state.__uninitialized)
-      result = 1;
-    else
-      result = 0;
-    return result != 0;
+    return rv() && !Module1.lw || rw() && !Module1.ly && Module1.__native_startup_state == __enative_startup_state.__uninitialized;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
@@ -2623,7 +2618,7 @@ internal partial class Module1
     }
     catch
     {
-      Module1.ThrowNestedModuleLoadException(innerException, (Exception) null);
+      Module1.ThrowNestedModuleLoadException(innerException, null);
     }
   }
 
@@ -2674,8 +2669,8 @@ internal partial class Module1
     catch
     {
       if (counted)
-        Module1.Cleanup(support, (Exception) null);
-      Module1.ThrowModuleLoadException(Module1.GetHandleTarget((bs*) support), (Exception) null);
+        Module1.Cleanup(support, null);
+      Module1.ThrowModuleLoadException(Module1.GetHandleTarget((bs*) support), null);
     }
   }
 
@@ -2684,7 +2679,7 @@ internal partial class Module1
   internal static unsafe bs* AllocateHandle(bs* handle)
   {
     // Allocates an empty handle; SetHandleTarget later stores the current step's error text in it.
-    IntPtr allocated = (IntPtr) GCHandle.Alloc((object) null);
+    IntPtr allocated = (IntPtr) GCHandle.Alloc(null);
     *(int*) handle = (int) allocated.ToPointer();
     return handle;
   }
@@ -2703,7 +2698,7 @@ internal partial class Module1
   internal static unsafe bs* SetHandleTarget(bs* handle, string t)
   {
     GCHandle gcHandle = (GCHandle) new IntPtr(*(int*) handle);
-    gcHandle.Target = (object) t;
+    gcHandle.Target = t;
     return handle;
   }
 
@@ -2739,12 +2734,7 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool HasLockObject()
   {
-    int result;
-    if (Module1.tg() == null)
-      result = 0;
-    else
-      result = 1;
-    return result != 0;
+    return Module1.tg() != null;
   }
 
   [SecurityCritical]
@@ -2789,7 +2779,7 @@ internal partial class Module1
   internal static unsafe int _initatexit_m()
   {
     int result = 0;
-    if (Module1.TryAcquireLock() == true)
+    if (Module1.TryAcquireLock())
     {
       // 128 bytes holds 32 pointer-sized exit entries on a 32-bit process, matching the size of
       // 32.
@@ -2807,7 +2797,7 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static unsafe int _initatexit_app_domain()
   {
-    if (Module1.TryAcquireLock() == true)
+    if (Module1.TryAcquireLock())
     {
       IntPtr intPtr = Marshal.AllocHGlobal(128);
       Module1.__onexitbegin_app_domain = (delegate*<void> *) Module1.EncodePointer((void*) intPtr);
